@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using TelteRo.MVVM;
 using System.Timers;
 
@@ -278,6 +278,11 @@ namespace TelteRo
         private void Logger_Click(object sender, RoutedEventArgs e)
         {
             this.ShowLoggerWindow();
+        }
+
+        private void Dev_Click(object sender, RoutedEventArgs e)
+        {
+            new DEV.DevWindow { Owner = this }.Show();
         }
 
         private void Help_Click(object sender, RoutedEventArgs e)

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using TelteRo.Collections;
 using TelteRo.Modularity.Commands;
-using TelteRo.Devices;
-using TelteRo.CommonModularity;
 using TelteRo.MVVM;
 using System.Globalization;
 

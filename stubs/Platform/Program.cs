@@ -1,0 +1,2 @@
+// PLACEHOLDER (issue 4)
+Console.WriteLine("platform");
