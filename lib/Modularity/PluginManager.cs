@@ -27,8 +27,7 @@ namespace TelteRo.Modularity
         public void DiscoverAndLoadAllPlugins(out IList<Exception> exceptions)
         {
             exceptions = new List<Exception>();
-            var contract = typeof(IPlugin);
-            var contractAssemblyName = contract.Assembly.GetName().Name;
+            var contractAssemblyName = typeof(IPlugin).Assembly.GetName().Name;
             var assemblies = AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => a.GetReferencedAssemblies().Any(n => n.Name == contractAssemblyName));
 
@@ -45,9 +44,7 @@ namespace TelteRo.Modularity
                     types = ex.Types.ExceptNulls().ToArray();
                 }
 
-                var pluginTypes = types.Where(t => t.IsClass && t.IsAbstract == false && contract.IsAssignableFrom(t)
-                                                   && t.GetConstructor(Type.EmptyTypes) != null);
-                foreach (var type in pluginTypes)
+                foreach (var type in types.Where(IsPluginClass))
                 {
                     try
                     {
@@ -94,6 +91,21 @@ namespace TelteRo.Modularity
             }
 
             this.CommandsCleared.Raise(this, EventArgs.Empty);
+        }
+
+        private static bool IsPluginClass(Type type)
+        {
+            try
+            {
+                return type.IsClass && type.IsAbstract == false && typeof(IPlugin).IsAssignableFrom(type)
+                       && type.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose base class cannot load here (a window, without its UI framework) is
+                // no plug-in.
+                return false;
+            }
         }
 
         private void Load(IPlugin plugin)

@@ -59,6 +59,12 @@ namespace TelteRo.Modules
                 command.State = PluginCommandState.Scheduled;
                 this.commands.Add(command);
                 this.queue.Enqueue(command);
+            }
+
+            // Reported before the work starts, so that Scheduled comes before Processing.
+            this.Report(command);
+            lock (this.syncRoot)
+            {
                 if (this.isWorking == false)
                 {
                     this.isWorking = true;
@@ -66,7 +72,6 @@ namespace TelteRo.Modules
                 }
             }
 
-            this.Report(command);
             return true;
         }
 

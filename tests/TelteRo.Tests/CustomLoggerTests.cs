@@ -23,7 +23,7 @@ namespace TelteRo.Tests
 
             // Other tests may log through the same window at the same time: only the order counts.
             var messages = viewModel.Messages.Select(m => m.Message).ToList();
-            Assert.True(messages.IndexOf("WARN second") >= 0);
+            Assert.Contains("WARN second", messages);
             Assert.True(messages.IndexOf("WARN second") < messages.IndexOf("INFO first"));
         }
     }
