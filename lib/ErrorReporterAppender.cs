@@ -3,11 +3,17 @@ using log4net.Core;
 
 namespace TelteRo
 {
-    // PLACEHOLDER (issue 5)
+    /// <summary>
+    /// log4net appender that hands each event to ErrorReporter.Instance, except a reporter's own failures.
+    /// </summary>
     public class ErrorReporterAppender : AppenderSkeleton
     {
         protected override void Append(LoggingEvent loggingEvent)
         {
+            if (loggingEvent.LoggerName != ErrorReporter.FailureLoggerName)
+            {
+                ErrorReporter.Instance?.Report(loggingEvent);
+            }
         }
     }
 }

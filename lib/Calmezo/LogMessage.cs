@@ -1,22 +1,23 @@
-using System;
-using log4net;
-
 namespace Calmezo
 {
-    // PLACEHOLDER (issue 5)
+    /// <summary>
+    /// A log message with a key that groups its error reports; renders as its message.
+    /// </summary>
     public class LogMessage
     {
+        private readonly string message;
+
         public LogMessage(string key, string message)
         {
+            this.Key = key;
+            this.message = message;
         }
-    }
 
-    public static class ExceptionExtensions
-    {
-        public static T Fingerprint<T>(this T exception, string key) where T : Exception => throw new NotImplementedException();
+        public string Key { get; }
 
-        public static T Warning<T>(this T exception) where T : Exception => throw new NotImplementedException();
-
-        public static void Exception(this ILog log, Exception exception) => throw new NotImplementedException();
+        public override string ToString()
+        {
+            return this.message;
+        }
     }
 }
