@@ -1,53 +1,31 @@
-using System;
 using System.Timers;
 
 namespace TelteRo.Autoupdate
 {
-    // PLACEHOLDER (issue 7): signatures only.
+    /// <summary>
+    /// Checks the update feed on each tick of <see cref="PollingTimer"/> and installs a newer package.
+    /// </summary>
     public class AutoUpdateManager
     {
-        public FeedDownloader FeedDownloader { get; } = new FeedDownloader();
+        public AutoUpdateManager()
+        {
+            this.FeedDownloader = new FeedDownloader(this.Installer);
+            this.PollingTimer.Elapsed += (sender, e) => this.FeedDownloader.RequestCheckForUpdate();
+        }
+
+        public FeedDownloader FeedDownloader { get; }
 
         public Installer Installer { get; } = new Installer();
 
         public Timer PollingTimer { get; } = new Timer();
 
-        public void StopTasks() => throw new NotImplementedException();
-    }
-
-    public class FeedDownloader
-    {
-        public void RequestCheckForUpdate() => throw new NotImplementedException();
-    }
-
-    public class Installer
-    {
-        public event EventHandler<UpdatePackageInstallResultEventArgs> InstallEnded;
-
-        public string ApplicationRootDirectoryPath { get; set; }
-
-        public string DownloadDirectoryPath { get; set; }
-    }
-
-    public class UpdatePackageInstallResult
-    {
-        public bool Succeeded { get; set; }
-
-        public Version PackageVersion { get; set; }
-    }
-
-    public class UpdatePackageInstallResultEventArgs : EventArgs
-    {
-        public UpdatePackageInstallResult Result { get; set; }
-    }
-
-    public static class VersionHelper
-    {
-        public static Version FindNewestInstalledVersion() => throw new NotImplementedException();
-    }
-
-    public static class InstallationDirectory
-    {
-        public static string GetExplicitApplicationRootDirectory() => throw new NotImplementedException();
+        /// <summary>
+        /// Stops the timer and cancels a download in progress.
+        /// </summary>
+        public void StopTasks()
+        {
+            this.PollingTimer.Stop();
+            this.FeedDownloader.CancelDownload();
+        }
     }
 }
