@@ -1,6 +1,8 @@
 namespace TelteRo.Modularity
 {
-    // PLACEHOLDER (issue 4)
+    /// <summary>
+    /// What the platform answers to a successful login.
+    /// </summary>
     public class LoginData
     {
         public string ConnectorName { get; set; }

@@ -45,7 +45,7 @@ namespace TelteRo.Modularity
                     types = ex.Types.ExceptNulls().ToArray();
                 }
 
-                var pluginTypes = types.Where(t => t.IsClass && t.IsAbstract == false && contract.IsAssignableFrom(t)
+                var pluginTypes = types.Where(t => t.IsClass && t.IsAbstract == false && IsAssignable(contract, t)
                                                    && t.GetConstructor(Type.EmptyTypes) != null);
                 foreach (var type in pluginTypes)
                 {
@@ -94,6 +94,21 @@ namespace TelteRo.Modularity
             }
 
             this.CommandsCleared.Raise(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A type whose base class does not load (WPF's under Mono, in tests) is no plug-in.
+        /// </summary>
+        private static bool IsAssignable(Type contract, Type type)
+        {
+            try
+            {
+                return contract.IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         private void Load(IPlugin plugin)

@@ -21,7 +21,11 @@ namespace TelteRo.DEV
         {
             var dlgNewToken = new ConnectorTokenConfigurationDialog();
             // Modal, so the handler waits here until the dialog is closed.
-            dlgNewToken.ShowDialog();
+            if (dlgNewToken.ShowDialog() == true)
+            {
+                App.CurrentApp.Broker.ReloadSettings();
+                App.CurrentApp.Broker.Login();
+            }
         }
 
         private void LogTestWarn_Click(object sender, RoutedEventArgs e)
