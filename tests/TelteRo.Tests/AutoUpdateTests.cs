@@ -93,7 +93,7 @@ namespace TelteRo.Tests
         {
             var manager = this.CreateManager(Running);
             var listener = new HttpListener();
-            var prefix = "http://127.0.0.1:" + (28000 + new Random().Next(1000)) + "/";
+            var prefix = Loopback.FreeAddress() + "/";
             listener.Prefixes.Add(prefix);
             listener.Start();
             try

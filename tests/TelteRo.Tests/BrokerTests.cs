@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,7 +26,7 @@ namespace TelteRo.Tests
         private readonly PluginManager plugins = new PluginManager();
         private readonly Broker broker;
         private readonly List<string> requests = new List<string>();
-        private readonly string address = "http://127.0.0.1:" + FreePort();
+        private readonly string address = Loopback.FreeAddress();
 
         public BrokerTests()
         {
@@ -90,7 +89,7 @@ namespace TelteRo.Tests
             Assert.Equal(sent, this.requests.Count);
 
             ConnectorSettings.Instance.ConnectorToken = "good";
-            ConnectorSettings.Instance.PlatformAddress = "http://127.0.0.1:" + FreePort();
+            ConnectorSettings.Instance.PlatformAddress = Loopback.FreeAddress();
             this.broker.ReloadSettings();
             this.broker.Login();
             Assert.Equal(3, requested);
@@ -131,14 +130,6 @@ namespace TelteRo.Tests
             Assert.Contains("not open", exception.Message);
         }
 
-        private static int FreePort()
-        {
-            var tcp = new TcpListener(IPAddress.Loopback, 0);
-            tcp.Start();
-            var port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-            tcp.Stop();
-            return port;
-        }
 
         private static string[] ListedPaths(MainWindowViewModel viewModel) => viewModel.CommandList.DeviceTypes
             .SelectMany(t => t.Devices.SelectMany(d => d.Commands.Select(c => t.Name + "/" + d.Name + "/" + c.Id + ":" + c.State))).ToArray();

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
 using Calmezo;
@@ -40,7 +39,7 @@ namespace TelteRo.Tests
             XmlConfigurator.Configure(this.repository, (XmlElement)config.SelectSingleNode("/configuration/log4net"));
             this.log = LogManager.GetLogger(this.repository.Name, "test");
 
-            this.endpoint = "http://127.0.0.1:" + FreePort() + "/";
+            this.endpoint = Loopback.FreeAddress() + "/";
             this.listener.Prefixes.Add(this.endpoint);
             this.listener.Start();
             this.listener.BeginGetContext(this.OnRequest, null);
@@ -104,7 +103,7 @@ namespace TelteRo.Tests
         {
             // Nothing listens on this port. The extra appender runs after the configured ones, so
             // once it holds the failure, ErrorReporterAppender has already seen it.
-            var reporter = new CountingReporter("http://127.0.0.1:" + FreePort() + "/", "connector-3");
+            var reporter = new CountingReporter(Loopback.FreeAddress() + "/", "connector-3");
             ErrorReporter.Instance = reporter;
             var local = new MemoryAppender();
             ((Hierarchy)this.repository).Root.AddAppender(local);
@@ -117,14 +116,6 @@ namespace TelteRo.Tests
             Assert.Equal(1, reporter.Reports);
         }
 
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
 
         private static T WaitFor<T>(Func<T> find) where T : class
         {
