@@ -176,7 +176,7 @@ namespace TelteRo.Modules
 
         private void Report(PluginCommand command)
         {
-            this.CommandsChanged?.Invoke(this, new ReadOnlyPluginCommandEventArgs(command.ReadOnly));
+            this.CommandsChanged.Raise(this, new ReadOnlyPluginCommandEventArgs(command.ReadOnly));
         }
 
         private static string ToFileName(string name)
