@@ -81,7 +81,7 @@ namespace TelteRo.Settings
             };
             DataContext = model;
 
-            this.UpdateClientCheckBoxVisibility(model.FiasClientModeEnabled);
+            this.UpdateClientCheckBoxVisibility(model.FiasProtocolEnabled);
         }
 
         /// <summary>

@@ -1,12 +1,14 @@
 // Stand-in for the watcher (TelteRoWatcher.exe), the guard program that the app starts from its own
 // folder. It hosts the app's IPC pipe, passes each line typed on its console to the connected app
-// (type "RestartApplication" to ask for a restart), and starts the app again when it exits with code 1.
+// (type "RestartApplication" to ask for a restart), and starts the app again when it exits with code 1:
+// <root>\<newest installed version>\TelteRo.exe, or the one in its own folder when there is no such file.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Threading;
 
+using TelteRo.Autoupdate;
 using TelteRo.MainApp.IPC;
 
 namespace TelteRo.Watcher
@@ -43,7 +45,9 @@ namespace TelteRo.Watcher
                     return 0;
                 }
 
-                app = Process.Start(appPath, CmdHelper.ToString(restartArgs));
+                var newest = VersionHelper.FindNewestInstalledVersion();
+                var newestAppPath = newest == null ? null : Path.Combine(InstallationDirectory.GetExplicitApplicationRootDirectory(), newest.ToString(), "TelteRo.exe");
+                app = Process.Start(File.Exists(newestAppPath) ? newestAppPath : appPath, CmdHelper.ToString(restartArgs));
             }
         }
 
