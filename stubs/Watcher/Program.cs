@@ -33,6 +33,7 @@ namespace TelteRo.Watcher
             new Thread(PassConsoleLines) { IsBackground = true }.Start();
 
             var appPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TelteRo.exe");
+            var rootPath = InstallationDirectory.GetExplicitApplicationRootDirectory();
             var restartArgs = CmdHelper.RemoveValue(args, "/mainAppPid");
             restartArgs = CmdHelper.ReplaceOrAddValue(restartArgs, "/appWatcherPid", "{0}".ToInvariantFormat(Process.GetCurrentProcess().Id));
 
@@ -45,8 +46,8 @@ namespace TelteRo.Watcher
                     return 0;
                 }
 
-                var newest = VersionHelper.FindNewestInstalledVersion();
-                var newestAppPath = newest == null ? null : Path.Combine(InstallationDirectory.GetExplicitApplicationRootDirectory(), newest.ToString(), "TelteRo.exe");
+                var newest = VersionHelper.FindNewestInstalledVersion(rootPath);
+                var newestAppPath = newest == null ? null : Path.Combine(rootPath, newest.ToString(), "TelteRo.exe");
                 app = Process.Start(File.Exists(newestAppPath) ? newestAppPath : appPath, CmdHelper.ToString(restartArgs));
             }
         }
