@@ -110,11 +110,11 @@ namespace TelteRo
 
                 this.watchedProcess = process;
 
-                // Checked again after storing the process, so an exit in between still raises the
-                // exit event once.
+                // Checked again after storing the process: one that exited in between is dropped,
+                // and the caller, told false, starts or tries again itself.
                 if (process.HasExited)
                 {
-                    this.HandleExitedProcess(process);
+                    this.watchedProcess = null;
                     return false;
                 }
 
@@ -129,6 +129,10 @@ namespace TelteRo
                                               catch (Exception ex)
                                               {
                                                   this.Log.LogWarning("[Watcher] Application cannot be watched.", new { Exception = ex });
+                                              }
+                                              finally
+                                              {
+                                                  process.Dispose();
                                               }
                                           });
 
@@ -212,8 +216,10 @@ namespace TelteRo
                 if (this.watchedProcess != process) return;
 
                 this.watchedProcess = null;
-                this.OnWatchedProcessExited(EventArgs.Empty);
             }
+
+            // Raised outside the lock: the restart loop sleeps between its tries.
+            this.OnWatchedProcessExited(EventArgs.Empty);
         }
 
         private void AppWatcherManager_WatchedProcessExited(object sender, EventArgs e)

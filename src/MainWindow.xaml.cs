@@ -151,12 +151,15 @@ namespace TelteRo
 
         private void MainWindow_WindowStateChanged(object sender, EventArgs e)
         {
-            if (DesignerProperties.GetIsInDesignMode(this) == false)
+            if (DesignerProperties.GetIsInDesignMode(this))
                 return;
 
+            // A minimized window leaves the taskbar for the tray; the tray restores the last
+            // state that showed it.
             var newWindowState = this.WindowState;
-            this.ShowInTaskbar = true;
-            lastVisibleWindowState = newWindowState;
+            this.ShowInTaskbar = newWindowState != WindowState.Minimized;
+            if (newWindowState != WindowState.Minimized)
+                lastVisibleWindowState = newWindowState;
         }
 
         /// <summary>

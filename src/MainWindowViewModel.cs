@@ -109,8 +109,8 @@ namespace TelteRo
 
 		private void RefreshCommands()
 		{
-			// Yields null when there is no broker or no plugin manager.
-			var commands = this.Broker?.Plugins?.IfDefined(p => p.GetLoadedPlugins().SelectMany(lp => lp.GetCommands()).ToArray());
+			// Yields no commands when there is no broker or no plugin manager.
+			var commands = this.Broker?.Plugins?.IfDefined(p => p.GetLoadedPlugins().SelectMany(lp => lp.GetCommands()).ToArray()) ?? new ReadOnlyPluginCommand[0];
 			// Clearing first means commands no plugin still reports drop out of the list.
 			this.CommandList.Clear();
 			this.UpdateOrCreateCommands(commands);
@@ -163,7 +163,7 @@ namespace TelteRo
 		private void Broker_LoginFailed(object sender, EventArgs e) => this.ConnectorTokenRequested.Raise(this, EventArgs.Empty);
 
 		/// <summary>
-		/// A null array throws here, as RefreshCommands can pass one when Plugins is null.
+		/// A null array throws here; RefreshCommands passes an empty one when Plugins is null.
 		/// </summary>
 		private void UpdateOrCreateCommands(ReadOnlyPluginCommand[] commands)
 		{

@@ -72,9 +72,9 @@ namespace TelteRo.Logging
             {
                 lock (Messages)
                 {
-                    // The oldest message sits at the end. With a limit of 300, removal starts once
-                    // the count exceeds 301, so the list settles at 302 entries.
-                    if (Messages.Count > MaxMsgCount + 1)
+                    // The oldest message sits at the end; it makes room once the list holds 300,
+                    // so the list settles at 300 entries.
+                    if (Messages.Count >= MaxMsgCount)
                     {
                         Messages.RemoveAt(Messages.Count - 1);
                     }

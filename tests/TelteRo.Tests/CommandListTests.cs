@@ -39,6 +39,17 @@ namespace TelteRo.Tests
             Assert.IsType<PrintingPlugin>(this.plugins.FindPluginByDeviceType("Printer"));
         }
 
+        /// <summary>
+        /// A broker without a plug-in manager gives an empty list, not an exception.
+        /// </summary>
+        [Fact]
+        public void BrokerWithoutPluginsGivesEmptyList()
+        {
+            var viewModel = new MainWindowViewModel(this.plugins, new Broker());
+
+            Assert.Empty(viewModel.CommandList.DeviceTypes);
+        }
+
         [Fact]
         public void CommandShowsUnderItsDeviceAndLeavesWhenDone()
         {

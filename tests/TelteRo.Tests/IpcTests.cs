@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Threading;
 using System.Threading.Tasks;
 using TelteRo.InstallUtil;
 using TelteRo.MainApp.IPC;
@@ -73,6 +75,28 @@ namespace TelteRo.Tests
             Directory.Delete(rootDir);
         }
 
+        /// <summary>
+        /// While the exit of the watched watcher is being handled (the restart loop sleeps between
+        /// tries), another caller can still watch a process.
+        /// </summary>
+        [Fact]
+        public void WatcherExitHandlingLeavesOtherCallersFree()
+        {
+            var manager = new SlowExitHandlingManager();
+            try
+            {
+                Assert.True(manager.TryWatch(Process.Start(new ProcessStartInfo("sleep", "0.2") { UseShellExecute = false })));
+                Assert.True(manager.Exited.Wait(WaitMilliseconds));
+
+                var other = Process.Start(new ProcessStartInfo("sleep", "1") { UseShellExecute = false });
+                Assert.True(Task.Run(() => manager.TryWatch(other)).Wait(WaitMilliseconds));
+            }
+            finally
+            {
+                manager.Handled.Set();
+            }
+        }
+
         private IPCServerConnector CreateConnector()
         {
             var connector = new IPCServerConnector();
@@ -91,6 +115,22 @@ namespace TelteRo.Tests
             this.CreateConnector().Connect();
             Assert.True(accepted.Wait(WaitMilliseconds));
             return server;
+        }
+
+        /// <summary>
+        /// Its exit handling holds on until the test lets it go.
+        /// </summary>
+        private class SlowExitHandlingManager : AppWatcherManager
+        {
+            public readonly ManualResetEventSlim Exited = new ManualResetEventSlim();
+
+            public readonly ManualResetEventSlim Handled = new ManualResetEventSlim();
+
+            protected override void OnWatchedProcessExited(EventArgs args)
+            {
+                this.Exited.Set();
+                this.Handled.Wait();
+            }
         }
     }
 }
