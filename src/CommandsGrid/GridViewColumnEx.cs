@@ -71,7 +71,7 @@ namespace TelteRo.CommandsGrid
         {
             bool result = false;
 
-            X.FlaggedAction(ref isAdjustingWidth,
+            ActionHelper.FlaggedAction(ref isAdjustingWidth,
                 () =>
                 {
                     double xMin = this.MinWidth;

@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace TelteRo
 {
-    public static class X
+    public static class ActionHelper
     {
         /// <summary>
         /// Runs the action unless the flag says it is already running, so a call made from inside
