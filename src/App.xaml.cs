@@ -534,7 +534,7 @@ namespace TelteRo
                     var currentProcess = Process.GetCurrentProcess();
 
                     // WMI query returns a Name of a process, not a ProcessName!!!
-                    var assemblies = moc.Cast<ManagementObject>()
+                    var runningCopies = moc.Cast<ManagementObject>()
                         .Join(inner: Process.GetProcesses(),
                               outerKeySelector: mo => (uint)mo["ProcessId"],
                               innerKeySelector: p => (uint)p.Id,
@@ -549,9 +549,9 @@ namespace TelteRo
 
                     // This process is always in the list, so more than one match means another
                     // copy is running; that copy's window is brought to the front.
-                    if (assemblies.IsMultiple())
+                    if (runningCopies.IsMultiple())
                     {
-                        var otherProcess = assemblies.First(p => p.Process.Id != currentProcess.Id);
+                        var otherProcess = runningCopies.First(p => p.Process.Id != currentProcess.Id);
 
                         try
                         {

@@ -43,14 +43,14 @@ namespace TelteRo.CommandList
         {
             // Names are compared case-sensitively. SingleOrDefault relies on names being unique,
             // which holds because a type is added here only when none matches.
-            DeviceTypeViewModel device = this.DeviceTypes.SingleOrDefault(x => x.Name == cmd.DeviceTypeName);
-            if (device == null)
+            DeviceTypeViewModel deviceType = this.DeviceTypes.SingleOrDefault(x => x.Name == cmd.DeviceTypeName);
+            if (deviceType == null)
             {
-                device = new DeviceTypeViewModel { Name = cmd.DeviceTypeName };
-                DeviceTypes.Add(device);
+                deviceType = new DeviceTypeViewModel { Name = cmd.DeviceTypeName };
+                DeviceTypes.Add(deviceType);
             }
 
-            return device.UpdateOrCreateCommand(cmd);
+            return deviceType.UpdateOrCreateCommand(cmd);
         }
 
         void DeviceTypesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

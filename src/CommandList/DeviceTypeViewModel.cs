@@ -107,8 +107,8 @@ namespace TelteRo.CommandList
 
 			if (e.OldItems != null)
 			{
-				var oldEntityVms = e.OldItems.Cast<DeviceViewModel>();
-				this.UnhookItems(oldEntityVms);
+				var oldViewModels = e.OldItems.Cast<DeviceViewModel>();
+				this.UnhookItems(oldViewModels);
 			}
 
 			if (e.NewItems != null)

@@ -132,8 +132,8 @@ namespace TelteRo.CommandList
 
 			if (args.OldItems != null)
 			{
-				var oldEntityVms = args.OldItems.Cast<DeviceCommandViewModel>();
-				this.UnhookCommands(oldEntityVms);
+				var oldViewModels = args.OldItems.Cast<DeviceCommandViewModel>();
+				this.UnhookCommands(oldViewModels);
 			}
 
 			if (args.NewItems != null)

@@ -65,8 +65,8 @@ namespace TelteRo.Logging
                     // The newest message is inserted at the top, so the selected text moves down
                     // by its length plus one line break. For example, "abc" with "\r\n" shifts the
                     // selection by 5.
-                    int newlineCount = newMessage.Length + System.Environment.NewLine.Length;
-                    txtMessages.SelectionStart = selectionStart + newlineCount;
+                    int selectionShift = newMessage.Length + System.Environment.NewLine.Length;
+                    txtMessages.SelectionStart = selectionStart + selectionShift;
                     txtMessages.SelectionLength = selectionLength;
                 }));
         }
