@@ -62,7 +62,7 @@ namespace TelteRo
 			// the same one twice on an owner throws.
 			var dependencyProperty = (callback == null) ?
 				DependencyProperty.Register(property.Name, property.PropertyType, typeof(TOwner)) :
-				DependencyProperty.Register(property.Name, property.PropertyType, typeof(TOwner), new PropertyMetadata((PropertyChangedCallback)callback));
+				DependencyProperty.Register(property.Name, property.PropertyType, typeof(TOwner), new PropertyMetadata(callback));
 
 			return dependencyProperty;
 		}

@@ -73,7 +73,7 @@ namespace TelteRo.CommandList
             {
                 foreach (var vm in newItems)
                 {
-                    vm.RemoveTypeRequested += new System.EventHandler(DeviceTypeViewModelRemoveTypeRequested);
+                    vm.RemoveTypeRequested += DeviceTypeViewModelRemoveTypeRequested;
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace TelteRo.CommandList
             {
                 foreach (var vm in oldItems)
                 {
-                    vm.RemoveTypeRequested -= new System.EventHandler(DeviceTypeViewModelRemoveTypeRequested);
+                    vm.RemoveTypeRequested -= DeviceTypeViewModelRemoveTypeRequested;
                 }
             }
         }

@@ -111,25 +111,23 @@ namespace TelteRo.CommandsGrid
 
             // Switching the source model means a different command set, so the list is rebuilt
             // rather than merged.
-            this.SourceModelChanged += new EventHandler<ValueChangeEventArgs<PluginManager>>(CommandListViewModel_SourceModelChanged);
+            this.SourceModelChanged += CommandListViewModel_SourceModelChanged;
         }
 
         protected override void HookSourceModel(PluginManager model)
         {
             base.HookSourceModel(model);
 
-            model.CommandsCleared += new EventHandler(SourceModel_CommandsCleared);
-            model.CommandsChanged += new EventHandler<ReadOnlyPluginCommandEventArgs>(SourceModel_CommandsChanged);
+            model.CommandsCleared += SourceModel_CommandsCleared;
+            model.CommandsChanged += SourceModel_CommandsChanged;
         }
 
         protected override void UnhookSourceModel(PluginManager model)
         {
             base.UnhookSourceModel(model);
 
-            // New delegate instances still unsubscribe because delegates compare equal by target
-            // and method.
-            model.CommandsCleared -= new EventHandler(SourceModel_CommandsCleared);
-            model.CommandsChanged -= new EventHandler<ReadOnlyPluginCommandEventArgs>(SourceModel_CommandsChanged);
+            model.CommandsCleared -= SourceModel_CommandsCleared;
+            model.CommandsChanged -= SourceModel_CommandsChanged;
         }
 
         private void SourceModel_CommandsCleared(object sender, EventArgs e)

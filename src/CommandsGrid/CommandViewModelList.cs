@@ -152,12 +152,12 @@ namespace TelteRo.CommandsGrid
 
         private void HookItem(CommandViewModel item)
         {
-            item.RemoveRequested += new EventHandler(Item_RemoveRequested);
+            item.RemoveRequested += Item_RemoveRequested;
         }
 
         private void UnhookItem(CommandViewModel item)
         {
-            item.RemoveRequested -= new EventHandler(Item_RemoveRequested);
+            item.RemoveRequested -= Item_RemoveRequested;
         }
 
         /// <summary>

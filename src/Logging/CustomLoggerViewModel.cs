@@ -51,10 +51,10 @@ namespace TelteRo.Logging
 
             // Subscribes to the process-wide logger, which holds a reference to this view model
             // from then on.
-            CustomLogger.Instance.MessageLogged += new EventHandler<ValueEventArgs<CustomLoggerMessage>>(CustomLogger_MessageLogged);
+            CustomLogger.Instance.MessageLogged += CustomLogger_MessageLogged;
 
             removeMessageTimer = new Timer();
-            removeMessageTimer.Elapsed += new ElapsedEventHandler(Timer_Elapsed);
+            removeMessageTimer.Elapsed += Timer_Elapsed;
         }
 
         private ObservableCollection<CustomLoggerMessage> CreateMessages()
@@ -68,7 +68,7 @@ namespace TelteRo.Logging
                 a => a.Value);
             if (message == null) return;
 
-            GuiSync.SyncCall(new Action(() =>
+            GuiSync.SyncCall(() =>
             {
                 lock (Messages)
                 {
@@ -92,7 +92,7 @@ namespace TelteRo.Logging
                 // Raised outside the lock so bindings that read AllMessages do not run while the
                 // lock is held.
                 OnPropertyChanged(() => AllMessages);
-            }));
+            });
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace TelteRo.Logging
         {
             InitializeComponent();
 
-            Loaded += new System.Windows.RoutedEventHandler(CustomLoggerWindow_Loaded);
-            DataContextChanged += new System.Windows.DependencyPropertyChangedEventHandler(CustomLoggerWindow_DataContextChanged);
+            Loaded += CustomLoggerWindow_Loaded;
+            DataContextChanged += CustomLoggerWindow_DataContextChanged;
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace TelteRo.Logging
             string allMessages = (DataContext as CustomLoggerViewModel).IfDefined(
                 m => m.AllMessages);
 
-            GuiSync.SyncCall(new Action(() =>
+            GuiSync.SyncCall(() =>
                 {
                     int selectionLength = txtMessages.SelectionLength;
 
@@ -68,7 +68,7 @@ namespace TelteRo.Logging
                     int selectionShift = newMessage.Length + System.Environment.NewLine.Length;
                     txtMessages.SelectionStart = selectionStart + selectionShift;
                     txtMessages.SelectionLength = selectionLength;
-                }));
+                });
         }
 
         private void CustomLoggerWindow_Loaded(object sender, System.Windows.RoutedEventArgs e)

@@ -46,7 +46,7 @@ namespace TelteRo.MVVM
 
         protected virtual void Init()
         {
-            SourceModelChanged += new EventHandler<ValueChangeEventArgs<TSourceModel>>(WrappedViewModelBase_SourceModelChanged);
+            SourceModelChanged += WrappedViewModelBase_SourceModelChanged;
         }
 
         protected virtual void OnSourceModelChanged(ValueChangeEventArgs<TSourceModel> args)

@@ -165,12 +165,9 @@ namespace TelteRo.Settings
         /// </summary>
         private void CheckBoxFiasEnabledOnChanged(object sender, EventArgs e)
         {
-            if (sender is System.Windows.Controls.Primitives.ToggleButton)
+            if (sender is ToggleButton toggleButton)
             {
-                ((System.Windows.Controls.Primitives.ToggleButton)sender).IfDefined(b =>
-                {
-                    UpdateClientCheckBoxVisibility(b.IsChecked.GetValueOrDefault());
-                });
+                UpdateClientCheckBoxVisibility(toggleButton.IsChecked.GetValueOrDefault());
             }
         }
 
