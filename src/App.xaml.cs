@@ -156,9 +156,7 @@ namespace TelteRo
         public string GetStartDirPath()
         {
             var location = Assembly.GetEntryAssembly().Location;
-            var startDir = System.IO.Path.GetDirectoryName(location);
-
-            return startDir;
+            return System.IO.Path.GetDirectoryName(location);
         }
 
 
@@ -216,9 +214,7 @@ namespace TelteRo
         {
             // Strips any existing quotes before adding new ones, so a path given with or without
             // quotes becomes exactly one quoted string, e.g. C:\A B\x.exe becomes "C:\A B\x.exe".
-            var finalValue = ("\"" + path.Trim('"') + "\"").ToInvariantFormat();
-
-            return finalValue;
+            return ("\"" + path.Trim('"') + "\"").ToInvariantFormat();
         }
 
         private void AddStartupKeyToRegistry(string launcherFilePath, string cmdArguments)

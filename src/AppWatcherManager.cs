@@ -175,8 +175,7 @@ namespace TelteRo
 
         public bool ShouldAutoStartProcessAfterExit()
         {
-            var isInstalling = this.IsInstallingFlagOn();
-            if (isInstalling) return false;
+            if (this.IsInstallingFlagOn()) return false;
 
             if (this.AutoStartProcessAfterExit == false) return false;
             return true;
@@ -187,18 +186,15 @@ namespace TelteRo
             var startDir = App.CurrentApp.GetStartDirPath();
             var startParentDir = Path.GetDirectoryName(startDir);
 
-            bool turnedOn;
             try
             {
-                turnedOn = InstallHelper.IsInstallingFlagOn(startParentDir);
+                return InstallHelper.IsInstallingFlagOn(startParentDir);
             }
             catch (Exception ex)
             {
                 this.Log.LogError(ex, "Installing flag on failed.");
-                turnedOn = false;
+                return false;
             }
-
-            return turnedOn;
         }
 
 
@@ -255,8 +251,7 @@ namespace TelteRo
             arguments = CmdHelper.ReplaceOrAddValue(arguments, "/mainAppPid", processIdFormatted);
             arguments = CmdHelper.RemoveValue(arguments, "/appWatcherPid");
 
-            var finalArguments = CmdHelper.ToString(arguments);
-            return finalArguments;
+            return CmdHelper.ToString(arguments);
         }
     }
 }

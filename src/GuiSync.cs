@@ -55,8 +55,7 @@ namespace TelteRo
             // The UI thread must be a foreground thread; marking a background thread throws.
             if (currentThread.IsBackground)
             {
-                var message = "Background thread can not be marked as UI thread.";
-                throw new InvalidOperationException(message);
+                throw new InvalidOperationException("Background thread can not be marked as UI thread.");
             }
 
             isUIThread = true;

@@ -192,8 +192,7 @@ namespace TelteRo
             GuiSync.SyncCall(() =>
             {
                 var settingsDialog = new ConnectorSettingsDialog();
-                var settingsDialogResult = settingsDialog.ShowDialog(this);
-                if (settingsDialogResult == true)
+                if (settingsDialog.ShowDialog(this) == true)
                 {
                     App.CurrentApp.Broker.ReloadSettings();
                     App.CurrentApp.Broker.Login();
@@ -240,8 +239,7 @@ namespace TelteRo
 
         private void TryLoginWithNewConnectorToken()
         {
-            var isLoggedIn = App.CurrentApp.Broker.IsLoggedIn;
-            if (isLoggedIn == false)
+            if (App.CurrentApp.Broker.IsLoggedIn == false)
             {
                 this.ChangeConnectorSettings();
             }
@@ -317,8 +315,7 @@ namespace TelteRo
             if (logWindow == null)
             {
                 logWindow = new CustomLoggerWindow();
-                var logViewModel = this.FromViewModel(x => x.CustomLoggerViewModel);
-                logWindow.DataContext = logViewModel;
+                logWindow.DataContext = this.FromViewModel(x => x.CustomLoggerViewModel);
                 // Clears the field only if it still points to this window, so a newer log window
                 // is not forgotten.
                 logWindow.Closed += (sender, args) =>

@@ -23,8 +23,7 @@ namespace TelteRo
 		/// </summary>
 		public bool RestoreIfRequired()
 		{
-			var windowState = this.WindowState;
-			if (windowState != WindowState.Minimized)
+			if (this.WindowState != WindowState.Minimized)
 				return false;
 
 			// When last restored window state is minimized, it will set to normal.

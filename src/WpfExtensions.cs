@@ -60,11 +60,9 @@ namespace TelteRo
 
 			// The dependency property takes the selected property's name and type, so registering
 			// the same one twice on an owner throws.
-			var dependencyProperty = (callback == null) ?
+			return (callback == null) ?
 				DependencyProperty.Register(property.Name, property.PropertyType, typeof(TOwner)) :
 				DependencyProperty.Register(property.Name, property.PropertyType, typeof(TOwner), new PropertyMetadata(callback));
-
-			return dependencyProperty;
 		}
 
 		/// <summary>

@@ -200,8 +200,7 @@ namespace TelteRo.CommandsGrid
                             // New item
                             else
                             {
-                                CommandViewModel newItem = new CommandViewModel(srcCommand);
-                                lst.Add(newItem);
+                                lst.Add(new CommandViewModel(srcCommand));
                             }
                         }
                     }

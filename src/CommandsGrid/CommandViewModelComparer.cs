@@ -94,10 +94,8 @@ namespace TelteRo.CommandsGrid
         /// </summary>
         private DateTime? TryParseUtcString(string utcString)
         {
-            CultureInfo culture = CultureInfo.InvariantCulture;
-
             DateTime date;
-            if (DateTime.TryParse(utcString, culture, DateTimeStyles.None, out date))
+            if (DateTime.TryParse(utcString, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
             {
                 return date;
             }

@@ -79,8 +79,7 @@ namespace TelteRo.Logging
 
         private void RefetchMessages()
         {
-            CustomLoggerViewModel viewModel = DataContext as CustomLoggerViewModel;
-            txtMessages.Text = viewModel.IfDefined(
+            txtMessages.Text = (DataContext as CustomLoggerViewModel).IfDefined(
                 m => m.AllMessages);
         }
     }

@@ -38,10 +38,8 @@ namespace TelteRo.MVVM
         {
             Check.ThrowIfArgIsNull(func, nameof(func));
 
-            TResult result = Extensions.IfDefined(SourceModel,
+            return Extensions.IfDefined(SourceModel,
                 (TSourceModel m) => func(m));
-
-            return result;
         }
 
         protected virtual void Init()

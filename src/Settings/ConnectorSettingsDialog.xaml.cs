@@ -141,8 +141,7 @@ namespace TelteRo.Settings
         {
             var addressList = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
             var address = addressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
-            var ipString = address.IfDefined(ip => ip.ToString());
-            return ipString;
+            return address.IfDefined(ip => ip.ToString());
         }
 
         private object SerializeSettings(ConnectorSettings settings)

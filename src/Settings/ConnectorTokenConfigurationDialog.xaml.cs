@@ -20,8 +20,7 @@ namespace TelteRo.Settings
         /// </summary>
         private void ConnectorTokenConfigurationDialog_Loaded(object sender, RoutedEventArgs e)
         {
-            var connectorToken = ConnectorSettings.Instance.ConnectorToken;
-            this.txt_Token.Text = connectorToken;
+            this.txt_Token.Text = ConnectorSettings.Instance.ConnectorToken;
         }
 
         private void Btn_Cancel_Click(object sender, RoutedEventArgs e)
@@ -36,8 +35,7 @@ namespace TelteRo.Settings
         /// </summary>
         private void Btn_Save_Click(object sender, RoutedEventArgs e)
         {
-            var connectorToken = this.txt_Token.Text;
-            ConnectorSettings.Instance.ConnectorToken = connectorToken;
+            ConnectorSettings.Instance.ConnectorToken = this.txt_Token.Text;
             ConnectorSettings.Instance.Save();
 
             this.DialogResult = true;

@@ -86,13 +86,12 @@ namespace TelteRo.CommandList.Converters
 				case PluginCommandState.Processing:
 					// A new bar is created on each call. It is indeterminate because the state
 					// carries no progress amount.
-					var progressBar = new ProgressBar
+					result = new ProgressBar
 					{
 						IsIndeterminate = true,
 						Width = 20,
 						Height = 20
 					};
-					result = progressBar;
 					break;
 
 				// the task is done
