@@ -179,7 +179,7 @@ namespace TelteRo
                 TelteRo.GuiSync.SyncCall(() =>
                 {
                     this.pnlRestartCountdown.Visibility = Visibility.Visible;
-                    this.txtRestartCountdown.Text = string.Format("Application will restart in '{0}' seconds.", this.restartCountdown).ToCurrentUIFormat();
+                    this.txtRestartCountdown.Text = "Application will restart in '{0}' seconds.".ToCurrentUIFormat(this.restartCountdown);
                 });
         }
 
